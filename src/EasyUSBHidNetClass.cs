@@ -134,7 +134,7 @@ namespace easyUSBHidNetClass
 
         public bool UnregisterHandle()
         {
-            return Win32Usb.UnregisterForUsbEvents(this.handle);
+            return Win32Usb.UnregisterForUsbEvents(this.usb_event_handle);
         }
 
         // Called from the form's WndProc method when a WM.DEVICECHANGE message is received
