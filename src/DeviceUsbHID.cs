@@ -43,7 +43,7 @@ namespace easyUSBHidNetClass
 
                     reportID = mIn[0];
                     int index = 1;
-                    for (int i = 0; i < mIn.Length; i++)
+                    for (int i = 0; i < mIn.Length - 1; i++)
                     {
                         buffer[i] = mIn[index];
                         if (index < 64)
@@ -63,10 +63,13 @@ namespace easyUSBHidNetClass
         {
             SpecifiedOutputReport reportOut = new SpecifiedOutputReport(this);
 
-            reportOut.EnviarMatrizDados(reportID, data);
+            if (!reportOut.EnviarMatrizDados(reportID, data))
+            {
+                return;
+            }
 
             // Write failures are not passed to the caller, and DataSend is raised only after Write
-            // returns.
+            // returns; data too long for the report is neither sent nor raised.
             try
             {
                 this.Write(reportOut);

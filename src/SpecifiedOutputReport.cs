@@ -9,20 +9,20 @@ namespace easyUSBHidNetClass
         }
 
         /// <summary>
-        /// Byte 0 gets the report ID; data must hold at least Buffer.Length - 1 bytes or the copy
-        /// throws.
+        /// Byte 0 gets the report ID and data follows, zero-padded; data longer than Buffer is
+        /// refused with false before anything is copied.
         /// </summary>
         public bool EnviarMatrizDados(byte Ep0, byte[] data)
         {
             byte[] buffer = base.Buffer;
-            buffer[0] = Ep0;
-            for (int i = 1; i < buffer.Length; i++)
-            {
-                buffer[i] = data[i - 1];
-            }
             if (buffer.Length < data.Length)
             {
                 return false;
+            }
+            buffer[0] = Ep0;
+            for (int i = 1; i < buffer.Length && i <= data.Length; i++)
+            {
+                buffer[i] = data[i - 1];
             }
             return true;
         }

@@ -62,14 +62,17 @@ namespace easyUSBHidNetClass.Tests
             byte[] data = Enumerable.Range(1, 64).Select(i => (byte)i).ToArray();
 
             this.usb.DeviceUsbHID.writeData(5, data);
-            this.usb.DeviceUsbHID.writeData(6, new byte[64]);
+            this.usb.DeviceUsbHID.writeData(6, new byte[] { 7, 8 });
+            this.usb.DeviceUsbHID.writeData(7, new byte[66]);
             Assert.Same(data, sent[0]);
+            Assert.Equal(2, sent.Count);
             DataRecievedEventArgs first, second;
             Assert.True(received.TryTake(out first, 5000));
             Assert.Equal(5, first.ReportID);
-            Assert.Equal(data, first.Data.Take(64).ToArray());
+            Assert.Equal(data.Concat(new byte[1]).ToArray(), first.Data);
             Assert.True(received.TryTake(out second, 5000));
             Assert.Equal(6, second.ReportID);
+            Assert.Equal(new byte[] { 7, 8 }.Concat(new byte[63]).ToArray(), second.Data);
 
             this.Plug(false);
             this.usb.DeviceUsbHID.writeData(8, data);
